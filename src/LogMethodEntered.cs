@@ -1,5 +1,6 @@
 using System.Diagnostics;
 using System.Reflection;
+using com.zenterio;
 
 public static class LogMethodEntered {
     /// <summary>
@@ -7,6 +8,7 @@ public static class LogMethodEntered {
     /// </summary>
     [Conditional("DEBUG")]
     public static void log(this MethodBase self, params object[] args) {
+        Log.print(self.NameV2() + " " + args.ToStringV2());
     }
 
     /// <summary>
