@@ -31,14 +31,17 @@ namespace System.Diagnostics {
 
         [Conditional("DEBUG")]
         public static void IsNotNull(object o, string varName) {
+            IsTrue(o != null, varName + " is null");
         }
 
         [Conditional("DEBUG")]
         public static void AreEqual<T>(IEquatable<T> expected, IEquatable<T> actual, string varName = "") {
+            IsTrue(Equals(expected, actual), varName + " is " + actual + ", expected " + expected);
         }
 
         [Conditional("DEBUG")]
         public static void AreNotEqual<T>(IEquatable<T> expected, IEquatable<T> actual, string varName = "") {
+            IsTrue(!Equals(expected, actual), varName + " is " + actual + ", expected another value");
         }
 
         [Conditional("DEBUG")]
@@ -47,10 +50,12 @@ namespace System.Diagnostics {
             System.Collections.Generic.IEnumerable<T> actual,
             string varName = ""
         ) {
+            IsTrue(!expected.SequenceEqual(actual), varName + " is " + actual.ToStringV2() + ", expected another list");
         }
 
         [Conditional("DEBUG")]
         public static void Fail(string msg = "Failed") {
+            IsTrue(false, msg);
         }
 
         /// <summary>
@@ -107,8 +112,6 @@ namespace System.Diagnostics {
                 return true;
             }
 
-            // The flag is not reset if a result callback or the screen throws, which leaves later
-            // assertions throwing.
             UnitTestsInProgress = true;
 
             // A test is any public or non-public method whose name starts with "test" in any case,
@@ -130,13 +133,15 @@ namespace System.Diagnostics {
             // least one test failed.
             var allTestsSucceeded = results.FirstOrDefault(x => x.isFailedTest) == null;
 
-            if (onResultsReady != null) {
-                onResultsReady(results);
-            } else if (!allTestsSucceeded) {
-                showDefaultResultsScreen<T>(results);
+            try {
+                if (onResultsReady != null) {
+                    onResultsReady(results);
+                } else if (!allTestsSucceeded) {
+                    showDefaultResultsScreen<T>(results);
+                }
+            } finally {
+                UnitTestsInProgress = false;
             }
-
-            UnitTestsInProgress = false;
 
             return allTestsSucceeded;
         }
