@@ -24,6 +24,12 @@ namespace rollbar {
         public const string ENV_BETA = "Beta";
         public const string ENV_EDITOR = "Editor";
 
+        /// <summary>
+        /// Where reports and the external IP lookup go; set before a Rollbar is constructed.
+        /// </summary>
+        public static string itemApiUrl = "https://api.rollbar.com/api/1/item/";
+        public static string externalIpUrl = "https://ipv4.icanhazip.com/";
+
         public string environment = ENV_PRODUCTION;
         public string accessToken;
         public string appVersion;
@@ -43,7 +49,7 @@ namespace rollbar {
         /// Returns the value cached by an earlier reply, not the one this call requests.
         /// </summary>
         string getCurrentExternalIp() {
-            RestExtensions.GET<string>(new Uri("https://ipv4.icanhazip.com/"), resp => { externalIp = resp; });
+            RestExtensions.GET<string>(new Uri(externalIpUrl), resp => { externalIp = resp; });
             return externalIp;
         }
 
@@ -220,21 +226,21 @@ namespace rollbar {
         
         /// <summary>
         /// The model uses _class and _params because class and params are C# keywords. The Replace
-        /// calls rename them in the JSON, but they also change any message text containing those
-        /// substrings.
+        /// calls rename only the keys: a quote inside a JSON string is escaped, so "_class": is never
+        /// text of a value.
         /// </summary>
         void sendToRollbar(RollbarModel rollbarModel) {
             var writer = new JsonWriter(new JsonFx.Serialization.DataWriterSettings(new SkipNullJsonResolverStrategy()));
             var json = writer.Write(rollbarModel);
 
-            json = json.Replace("_class", "class");
-            json = json.Replace("_params", "params");
+            json = json.Replace("\"_class\":", "\"class\":");
+            json = json.Replace("\"_params\":", "\"params\":");
 
             var parameters = new Dictionary<string, string> {
                 {"payload", json}
             };
 
-            RestExtensions.POST<string>(new Uri("https://api.rollbar.com/api/1/item/"), parameters);
+            RestExtensions.POST<string>(new Uri(itemApiUrl), parameters);
         }
 
         /// <summary>
