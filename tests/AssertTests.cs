@@ -75,7 +75,7 @@ namespace Tests {
         public void resultsWindowOpensOnlyWhenATestFails() {
             var shown = ModalWindow.drive(() => UnitTest.RunAllTestsFoundInClassV2(new Sample()));
             Assert.Contains("4 Tests executed in class " + typeof(Sample), shown);
-            Assert.Contains("2 test(s) FAILED!\n(FAILED) Void testFails() [", shown);
+            Assert.Contains("2 test(s) FAILED!\n(FAILED) testFails [", shown);
             Assert.Contains("2 test(s) passed", shown);
             Assert.Matches(@"\(Ok\) testPasses \[\d+ms\]", shown);
             Assert.Null(ModalWindow.drive(() => Assert.True(UnitTest.RunAllTestsFoundInClassV2(new Passing()))));

@@ -75,6 +75,7 @@ namespace System.Diagnostics {
             });
             buttons.addButton("Ignore", a => { form.Close(); });
             form.showInNewWindow();
+            form.Dispose();
             if (result.stopExecution) {
                 throw exception;
             }
@@ -163,7 +164,7 @@ namespace System.Diagnostics {
                     var p = panel.addHorizontalPanel();
                     // Clicking prints the stored exception. With reflection this is usually a
                     // TargetInvocationException wrapping the test's own error.
-                    p.addButton("(FAILED) " + failedTest.methodToTest + failedTest.durationInMs(), a => {
+                    p.addButton("(FAILED) " + failedTest.methodToTest.Name + failedTest.durationInMs(), a => {
                         Log.printStacktrace(failedTest.errorResult);
                     });
                 }
@@ -176,6 +177,7 @@ namespace System.Diagnostics {
             }
 
             form.showInNewWindow(false);
+            form.Dispose();
         }
 
         /// <summary>
