@@ -6,15 +6,15 @@ namespace System.Windows.Forms {
     public static class WindowsFormsUiExtensions {
         /// <summary>
         /// Modal: this blocks until the window closes. The size is capped at 70% of the primary
-        /// screen in each direction; the variable name says height but applies to both.
+        /// screen in each direction.
         /// </summary>
         public static void showInNewWindow(this Form windowToShow, bool windowsShouldUseMinNeededSize = true) {
             windowToShow.AutoSize = true;
-            var heightFactor = .7f;
+            var sizeFactor = .7f;
             windowToShow.AutoScroll = true;
             windowToShow.MinimumSize = new Size(300, 200);
             var workingArea = Screen.PrimaryScreen.WorkingArea;
-            windowToShow.MaximumSize = new Size((int) (workingArea.Width * heightFactor), (int) (workingArea.Height * heightFactor));
+            windowToShow.MaximumSize = new Size((int) (workingArea.Width * sizeFactor), (int) (workingArea.Height * sizeFactor));
             windowToShow.TopMost = true;
             if (windowsShouldUseMinNeededSize) {
                 windowToShow.AutoSizeMode = AutoSizeMode.GrowAndShrink;
@@ -135,7 +135,7 @@ namespace System.Windows.Forms {
             if (parent is FlowLayoutPanel panel &&
                 panel.FlowDirection == FlowDirection.LeftToRight) {
                 // Anchor None centers the child vertically in a left-to-right FlowLayoutPanel row.
-                child.Anchor = AnchorStyles.None; //for vertical centering of child inside flowlayoutpanel
+                child.Anchor = AnchorStyles.None;
             }
         }
 
