@@ -105,15 +105,15 @@ public static class CollectionExtensions {
     }
 
     public static string Substring(this string self, int startIndex, string end, bool includeEnd = true) {
-        var forkPos = self.LastIndexOf(end);
-        if (forkPos < 0) {
+        var endIndex = self.LastIndexOf(end);
+        if (endIndex < 0) {
             return self;
         }
 
         var toAdd = includeEnd ? end.Length : 0;
         // Throws if the last occurrence of end lies before startIndex, because the length becomes
         // negative.
-        return self.Substring(startIndex, forkPos + toAdd - startIndex);
+        return self.Substring(startIndex, endIndex + toAdd - startIndex);
     }
 
     public static bool isNullOrEmpty<T>(this ICollection<T> self) {
@@ -158,9 +158,9 @@ public static class CollectionExtensions {
     /// </summary>
     static string toString<T>(T arg) {
         if (arg is string s) {
-            return s ?? "";
-        } else if (arg is System.Collections.IEnumerable) {
-            return (arg as System.Collections.IEnumerable).Cast<Object>().ToStringV2();
+            return s;
+        } else if (arg is System.Collections.IEnumerable list) {
+            return list.Cast<Object>().ToStringV2();
         }
         
         return arg?.ToString() ?? "";
